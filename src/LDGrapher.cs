@@ -141,14 +141,20 @@ namespace LDGrapher
 		public const int TOTALSIZE = 20;
 		public const int TOTALSIZEDIFF = 21;
 		public const int SIZE = 30;
+		public enum statTYPE
+		{
+			NumAllocs = NUMOFALLOCS,
+			TotalSizePerc = TOTALSIZE,
+			TotalSizePercDiff = TOTALSIZEDIFF
+		}
 		#endregion
 
 		#region Hash Tables and Vars
-		private Hashtable m_stacksHT = null;
+		private Hashtable m_stacksHT = new Hashtable();
 		private ArrayList m_fileList = null;
-		private Hashtable m_numAllocsHT = null;
-		private Hashtable m_totalSizeHT = null;
-		private Hashtable m_totalSizeDiffHT = null;
+		private Hashtable m_numAllocsHT = new Hashtable();
+		private Hashtable m_totalSizeHT = new Hashtable();
+		private Hashtable m_totalSizeDiffHT = new Hashtable();
 		private Point m_numAllocsMaxPT;
 		private Point m_totalSizeMaxPT;
 		public int NUMOFSTACKS_TODRAW = 20;

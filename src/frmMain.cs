@@ -60,6 +60,36 @@ namespace LDGrapher
         private MenuItem mnuViewTotalSizePercDiff;
         private MenuItem mnuViewTotalSize;
 
+		public frmMain()
+		{
+			InitializeComponent();
+
+			m_ldg = new LDGrapher();
+			m_ptsHT = new Hashtable();
+			m_ptsAL = new ArrayList();
+			m_colorHT = new Hashtable();
+			m_childFrmsHT = new Hashtable();
+			m_openFileDialog.Multiselect = true;
+
+			// One distinct color per drawn stack, away from the background, grid and text colors.
+			m_clrs = new Color[] {
+				Color.FromArgb(255, 0, 0),		Color.FromArgb(0, 160, 0),		Color.FromArgb(0, 0, 255),
+				Color.FromArgb(255, 128, 0),	Color.FromArgb(160, 0, 160),	Color.FromArgb(0, 160, 160),
+				Color.FromArgb(128, 64, 0),		Color.FromArgb(255, 0, 255),	Color.FromArgb(0, 96, 0),
+				Color.FromArgb(0, 96, 192),		Color.FromArgb(192, 0, 64),		Color.FromArgb(128, 128, 0),
+				Color.FromArgb(96, 0, 255),		Color.FromArgb(0, 192, 255),	Color.FromArgb(255, 64, 128),
+				Color.FromArgb(128, 0, 0),		Color.FromArgb(0, 0, 128),		Color.FromArgb(64, 192, 64),
+				Color.FromArgb(192, 128, 0),	Color.FromArgb(0, 128, 96)};
+
+			m_sBar = new StatusBar();
+			m_sBar.ShowPanels = true;
+			m_sBar.Panels.Add(new StatusBarPanel());
+			m_sBar.Panels.Add(new StatusBarPanel());
+			m_sBar.Panels[0].AutoSize = StatusBarPanelAutoSize.Spring;
+			m_sBar.Panels[1].AutoSize = StatusBarPanelAutoSize.Contents;
+			this.Controls.Add(m_sBar);
+		}
+
 		protected override void Dispose(bool disposing)
 		{
             m_ldg.ClearMembers();

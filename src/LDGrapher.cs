@@ -228,23 +228,19 @@ namespace LDGrapher
 		}
 
 		private void SortFilesByModifiedDate()
-		{			
-			SortedList filesSL = new SortedList();
-			foreach(String filename in m_fileList)
-			{			
-				// Two files with the same last-write time make SortedList.Add throw on the
-				// duplicate key.
-				filesSL.Add(File.GetLastWriteTime(filename), filename);
-			}
+		{
+			// Sorted in place, since m_fileList is also the caller's list; files with the same
+			// last-write time are all kept, in name order.
+			m_fileList.Sort(new ModifiedDateComparer());
+		}
 
-			m_fileList.Clear();
-			foreach(object key in filesSL.Keys)
+		private class ModifiedDateComparer: IComparer
+		{
+			public int Compare(object x, object y)
 			{
-				m_fileList.Add(filesSL[key]);
+				int res = File.GetLastWriteTime((String)x).CompareTo(File.GetLastWriteTime((String)y));
+				return (res != 0) ? res : String.CompareOrdinal((String)x, (String)y);
 			}
-
-			filesSL = null;
-
 		}
 
 		private void Load()
@@ -339,13 +335,13 @@ namespace LDGrapher
 			String tempstr = null;
 			for(int i=0; i<m_fileList.Count; i++)
 			{
-				tempstr = m_fileList[i].ToString();
+				tempstr = Path.GetFileName(m_fileList[i].ToString());
 				string pid = null;
 				int ind = 0;
 				int endInd = 0;
 
-				// The PID is taken as the text between the first and second underscore of the full
-				// path; an underscore in a folder name moves it.
+				// The PID is taken as the text between the first and second underscore of the file
+				// name.
 				ind = tempstr.IndexOf("_",0);
 				if(ind <= 0)
 				{

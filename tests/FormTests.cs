@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Drawing;
+using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -167,6 +169,18 @@ namespace LDGrapher.Tests
 			frmMain frm = Shown();
 			Logs.Call(frm, "mnuFileExit_Click", frm, EventArgs.Empty);
 			Assert.True(frm.IsDisposed);
+		}
+
+		[Fact]
+		public void HelpFile_IsShippedBesideTheProgramAsACompiledHelpFile()
+		{
+			string chm = Path.Combine(Path.GetDirectoryName(typeof(frmMain).Assembly.Location), "LDGrapherHelp.chm");
+			byte[] head = new byte[4];
+			using (FileStream fs = File.OpenRead(chm))
+			{
+				fs.Read(head, 0, 4);
+			}
+			Assert.Equal("ITSF", Encoding.ASCII.GetString(head));
 		}
 	}
 }

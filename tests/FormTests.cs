@@ -35,7 +35,7 @@ namespace LDGrapher.Tests
 			{
 				chosen.Add(files[i]);
 			}
-			frm.GetType().GetField("m_fileNames", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(frm, chosen);
+			Logs.Set(frm, "m_fileNames", chosen);
 			((LDGrapher)Logs.Get(frm, "m_ldg")).Process(chosen);
 			Logs.Call(frm, "mnuViewTotalSizePercDiff_Click", frm, EventArgs.Empty);
 			Application.DoEvents();

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace LDGrapher.Tests
@@ -81,16 +82,6 @@ namespace LDGrapher.Tests
 			Assert.Equal("100", ldg.GetVariation("33333333"));
 		}
 
-		private static object[] Keys(IEnumerable keys)
-		{
-			ArrayList list = new ArrayList();
-			foreach (object key in keys)
-			{
-				list.Add(key);
-			}
-			return list.ToArray();
-		}
-
 		[Fact]
 		public void SortedHashValue_OrdersKeysByValue()
 		{
@@ -98,8 +89,8 @@ namespace LDGrapher.Tests
 			ht.Add("a", 2);
 			ht.Add("b", 30);
 			ht.Add("c", 5);
-			Assert.Equal(new object[] {"b", "c", "a"}, Keys(new SortedHashValue(ht)));
-			Assert.Equal(new object[] {"a", "c", "b"}, Keys(new SortedHashValue(ht, Comparer.Default)));
+			Assert.Equal(new object[] {"b", "c", "a"}, new SortedHashValue(ht).Cast<object>().ToArray());
+			Assert.Equal(new object[] {"a", "c", "b"}, new SortedHashValue(ht, Comparer.Default).Cast<object>().ToArray());
 		}
 	}
 }

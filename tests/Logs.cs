@@ -33,6 +33,11 @@ namespace LDGrapher.Tests
 			return obj.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(obj);
 		}
 
+		public static void Set(object obj, string field, object value)
+		{
+			obj.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(obj, value);
+		}
+
 		public static object Call(object obj, string method, params object[] args)
 		{
 			return obj.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(obj, args);

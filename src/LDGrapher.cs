@@ -262,42 +262,50 @@ namespace LDGrapher
 				string size = null;
 				string totalsize = null;
 
-				while(reader.Read())
+				try
 				{
-					if(reader.MoveToContent() == XmlNodeType.Element)
+					while(reader.Read())
 					{
-						if(reader.Name == "STACK")
+						if(reader.MoveToContent() == XmlNodeType.Element)
 						{
-							numallocs = reader.GetAttribute("numallocs");
-							size= reader.GetAttribute("size");
-							totalsize = reader.GetAttribute("totalsize");
-						}
-						else if(reader.Name == "STACKID")
-						{
-							String stackid = reader.ReadString();						
-							if (m_stacksHT[stackid] == null)
+							if(reader.Name == "STACK")
 							{
-								// One slot per file, so a stack missing from a snapshot keeps zero
-								// counts at that file's index.
-								STACK[] sa = new STACK[(uint) m_fileList.Count];							
-								m_stacksHT.Add(stackid, sa);
+								numallocs = reader.GetAttribute("numallocs");
+								size= reader.GetAttribute("size");
+								totalsize = reader.GetAttribute("totalsize");
 							}
-							STACK[] oldsa = (STACK[]) m_stacksHT[stackid];
-							// Uses the attributes of the latest STACK element, so STACKID has to
-							// follow its STACK in the log.
-							oldsa[index].numallocs = Convert.ToInt32(numallocs);					
-							oldsa[index].size = Convert.ToInt32(size);					
-							oldsa[index].totalsize = Convert.ToInt32(totalsize);					
-						}
-						else if(reader.Name == "FILENAME")
-						{
-							filenameintag = reader.ReadString();						
-						}
-						else if(reader.Name == "PID")
-						{
-							pidintag = reader.ReadString();
+							else if(reader.Name == "STACKID")
+							{
+								String stackid = reader.ReadString();						
+								if (m_stacksHT[stackid] == null)
+								{
+									// One slot per file, so a stack missing from a snapshot keeps zero
+									// counts at that file's index.
+									STACK[] sa = new STACK[(uint) m_fileList.Count];							
+									m_stacksHT.Add(stackid, sa);
+								}
+								STACK[] oldsa = (STACK[]) m_stacksHT[stackid];
+								// Uses the attributes of the latest STACK element, so STACKID has to
+								// follow its STACK in the log.
+								oldsa[index].numallocs = Convert.ToInt32(numallocs);					
+								oldsa[index].size = Convert.ToInt32(size);					
+								oldsa[index].totalsize = Convert.ToInt32(totalsize);					
+							}
+							else if(reader.Name == "FILENAME")
+							{
+								filenameintag = reader.ReadString();						
+							}
+							else if(reader.Name == "PID")
+							{
+								pidintag = reader.ReadString();
+							}
 						}
 					}
+				}
+				finally
+				{
+					// Closed on a malformed log too, so the file is not left locked.
+					reader.Close();
 				}
 
 				// The first file sets the reference FILENAME and PID; any later mismatch falls
@@ -313,7 +321,6 @@ namespace LDGrapher
 				}
 
 				index++;
-				reader.Close();
 				reader = null;
 			}
 

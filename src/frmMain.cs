@@ -15,8 +15,8 @@ namespace LDGrapher
 	public class frmMain : System.Windows.Forms.Form
 	{
 		/// <summary>
-		/// Kept in dialog order. Index i matches the i-th point of each stack, which GetFileName
-		/// relies on.
+		/// Sorted in place by Process into time order. Index i matches the i-th point of each
+		/// stack, which GetFileName relies on.
 		/// </summary>
 		private System.Collections.ArrayList m_fileNames = null;
 		private LDGrapher m_ldg;
@@ -263,6 +263,8 @@ namespace LDGrapher
 
 				//Get pixel color for mouse coordinates
 				int pix = GetPixel(hdc, e.X, e.Y);
+				g.ReleaseHdc(hdc);
+				g.Dispose();
 				// GetPixel returns 0x00BBGGRR. The bytes are reordered to R, G, B to look up the
 				// line color under the cursor.
 				Color clr = Color.FromArgb(pix & 0xff, (pix & 0xff00) >> 8, (pix & 0xff0000) >> 16);
@@ -284,9 +286,6 @@ namespace LDGrapher
 					frm.Show();
 					frm.Focus();
 				}		
-
-				g.ReleaseHdc(hdc);
-				g.Dispose();
 			}
 			catch(Exception ex)
 			{
@@ -304,6 +303,8 @@ namespace LDGrapher
 
 				//Get pixel color for mouse coordinates
 				int pix = GetPixel(hdc, e.X, e.Y);
+				g.ReleaseHdc(hdc);
+				g.Dispose();
 				Color clr = Color.FromArgb(pix & 0xff, (pix & 0xff00) >> 8, (pix & 0xff0000) >> 16);
 
 				string stackid = (string)m_colorHT[clr];
@@ -317,9 +318,6 @@ namespace LDGrapher
 				}
 
 				m_sBar.Panels[1].Text = DateTime.Now.ToString();
-
-				g.ReleaseHdc(hdc);
-				g.Dispose();
 			}
 			catch(Exception ex)
 			{
@@ -331,9 +329,10 @@ namespace LDGrapher
 		{
 			try
 			{
-				m_fileNames = new ArrayList();
 				if (m_openFileDialog.ShowDialog() == DialogResult.OK)
 				{
+					// A cancelled dialog keeps the list that the plotted points index.
+					m_fileNames = new ArrayList();
 					foreach (string name in m_openFileDialog.FileNames)
 					{
 						m_fileNames.Add(name);
@@ -419,7 +418,7 @@ namespace LDGrapher
             //Area variables
 			Point ptTopLeft = new Point(0, 0);
 			// Plot area leaves out the status bar and a 10 px bottom margin.
-			Rectangle rcFull = new Rectangle(ptTopLeft, new Size(this.Width, this.ClientRectangle.Height - 10 - m_sBar.Height));
+			Rectangle rcFull = new Rectangle(ptTopLeft, new Size(this.ClientRectangle.Width, this.ClientRectangle.Height - 10 - m_sBar.Height));
 
             //Graph background
             LinearGradientBrush lgb = new LinearGradientBrush(this.ClientRectangle, 
@@ -431,13 +430,15 @@ namespace LDGrapher
 
 			//Grid
 			int gridBlockHeight = (int)(rcFull.Height/10.0f);
+			Font font = new Font("Arial", 10);
 			for(i=1; i<10; i++) 
 			{
 				g.DrawLine(Pens.LightGray, new Point(0, (gridBlockHeight * i)), new Point(rcFull.Width, (gridBlockHeight * i)));
 				// Line i is labeled with max*(10-i)/10. For example, max 500 gives 450 at i=1 and
 				// 50 at i=9.
-				g.DrawString((m_ptMAX.Y*0.1*(10-i)).ToString(), new Font("Arial", 10), new SolidBrush(Color.Black), new PointF(10, (gridBlockHeight * i)-15));
+				g.DrawString((m_ptMAX.Y*0.1*(10-i)).ToString(), font, Brushes.Black, new PointF(10, (gridBlockHeight * i)-15));
 			}
+			font.Dispose();
 
 			//Y-Up Axis transform
 			Matrix m = new Matrix(1, 0, 0, -1, 0, rcFull.Height);
@@ -461,6 +462,7 @@ namespace LDGrapher
 				Color clr = m_clrs[i];
 				//Points
 				Point[] pts = (Point[])m_ptsHT[stop];
+				SolidBrush brush = new SolidBrush(clr);
 
 				//Line formation for stack
 				for (j=0; j<pts.Length; j++)
@@ -469,11 +471,13 @@ namespace LDGrapher
 					// call GetPoints again first.
 					pts[j].X = (int)(xScale*pts[j].X);
 					pts[j].Y = (int)(yScale*pts[j].Y);
-					g.FillEllipse(new SolidBrush(clr), (pts[j].X-6), (pts[j].Y-6), 12, 12);
+					g.FillEllipse(brush, (pts[j].X-6), (pts[j].Y-6), 12, 12);
 				}
+				brush.Dispose();
 
 				Pen pen = new Pen(clr, 4);
 				g.DrawLines(pen, pts);	
+				pen.Dispose();
 
 				//Add to ColorHT [key=color -> value=stackid]
 				m_colorHT.Add(clr, stop);
@@ -484,15 +488,19 @@ namespace LDGrapher
 			g.ResetTransform();
 
 			//Legend
+			font = new Font("Arial", 14, FontStyle.Bold);
 			for(i=0; i<m_ptsAL.Count; i++)
 			{
 				string text = (string)m_ptsAL[i];
 				Color clr = m_clrs[i];
 				//Calculate text location
-				PointF pt = new PointF(this.Width-120, (i*20));
-				g.DrawString(text, new Font("Arial", 14, FontStyle.Bold), 
-					new SolidBrush(clr), pt);
+				PointF pt = new PointF(this.ClientRectangle.Width-120, (i*20));
+				SolidBrush brush = new SolidBrush(clr);
+				g.DrawString(text, font, 
+					brush, pt);
+				brush.Dispose();
 			}
+			font.Dispose();
 			m.Dispose();
             lgb.Dispose();
 			g.Dispose();

@@ -121,7 +121,14 @@ namespace LDGrapher.Tests
 				ArrayList files = Open(frm, 0, 1, 2);
 				Hashtable childFrms = (Hashtable)Logs.Get(frm, "m_childFrmsHT");
 				MouseEventArgs at = At(frm, "44444444", 1);
+				// Open Files again, cancelled: the plotted stacks keep their files.
+				Timer cancel = new Timer();
+				cancel.Interval = 300;
+				cancel.Tick += delegate { foreach (Form f in Application.OpenForms) { if (!(f is frmMain)) { f.Close(); break; } } };
+				cancel.Start();
+				Logs.Call(frm, "mnuFileOpen_Click", frm, EventArgs.Empty);
 				Logs.Call(frm, "OnMouseUp", at);
+				cancel.Stop();
 				frmCallStack child = (frmCallStack)childFrms["44444444"];
 				Assert.Equal("StackId [44444444],  Variation [49900%], Values [100 -> 500 -> 0]", child.Text);
 				Assert.Equal(files[1], Logs.Get(child, "m_fileName"));
@@ -140,14 +147,14 @@ namespace LDGrapher.Tests
 		}
 
 		[Fact]
-		public void Resize_RedrawsToTheNewWidth()
+		public void Resize_RedrawsToTheNewClientWidth()
 		{
 			using (frmMain frm = Shown())
 			{
 				Open(frm, 0, 1, 2);
 				frm.Width = 800;
 				Application.DoEvents();
-				Assert.Equal(200, ((Point[])((Hashtable)Logs.Get(frm, "m_ptsHT"))["33333333"])[0].X);
+				Assert.Equal(frm.ClientRectangle.Width / 4, ((Point[])((Hashtable)Logs.Get(frm, "m_ptsHT"))["33333333"])[0].X);
 			}
 		}
 

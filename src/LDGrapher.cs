@@ -281,7 +281,7 @@ namespace LDGrapher
 								{
 									// One slot per file, so a stack missing from a snapshot keeps zero
 									// counts at that file's index.
-									STACK[] sa = new STACK[(uint) m_fileList.Count];							
+									STACK[] sa = new STACK[m_fileList.Count];							
 									m_stacksHT.Add(stackid, sa);
 								}
 								STACK[] oldsa = (STACK[]) m_stacksHT[stackid];
@@ -388,7 +388,7 @@ namespace LDGrapher
 
 				for(int i=0; i<sa.Length; i++)
 				{
-					int numallocs = Convert.ToInt32(sa[i].numallocs);
+					int numallocs = sa[i].numallocs;
 
 					if(i == 0)
 					{
@@ -422,7 +422,7 @@ namespace LDGrapher
 				min = max = 0;
 				for (int i=0;i<sa.Length;i++)
 				{
-					int totalsize = Convert.ToInt32(sa[i].totalsize);
+					int totalsize = sa[i].totalsize;
 					if (i==0)
 					{
 						min = max = totalsize;
@@ -444,7 +444,7 @@ namespace LDGrapher
 				{
 					m_totalSizeHT.Add(stackid, max/min);
 					// The difference is kept only for stacks that pass the same ratio test.
-					m_totalSizeDiffHT.Add(stackid, (int)max-(int)min);
+					m_totalSizeDiffHT.Add(stackid, max-min);
 				}
 			}			
 		}
@@ -489,7 +489,7 @@ namespace LDGrapher
 					STACK[] sa = (STACK[])m_stacksHT[stackid];
 
 					// X runs 1..file count, which is why the axis maxima in Process are count + 1.
-					Point[] pta = new Point[(uint)+sa.Length];
+					Point[] pta = new Point[sa.Length];
 				
 					for(int i=0; i<sa.Length; i++)
 					{

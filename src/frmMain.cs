@@ -447,8 +447,8 @@ namespace LDGrapher
 			//Graph Transformation setup
 			float xScale, yScale;
 			// Maps data units to pixels so m_ptMAX reaches the plot's right and top edges.
-			xScale = (float)rcFull.Width/(float)m_ptMAX.X;
-			yScale = (float)rcFull.Height/(float)m_ptMAX.Y;
+			xScale = rcFull.Width/m_ptMAX.X;
+			yScale = rcFull.Height/m_ptMAX.Y;
 
 			//Graph points
 			m_colorHT.Clear();

@@ -339,29 +339,29 @@ namespace LDGrapher
 		{
 			String prevPIDinFileName = null;
 
-			String tempstr = null;
+			String fileName = null;
 			for(int i=0; i<m_fileList.Count; i++)
 			{
-				tempstr = Path.GetFileName(m_fileList[i].ToString());
+				fileName = Path.GetFileName(m_fileList[i].ToString());
 				string pid = null;
 				int ind = 0;
 				int endInd = 0;
 
 				// The PID is taken as the text between the first and second underscore of the file
 				// name.
-				ind = tempstr.IndexOf("_",0);
+				ind = fileName.IndexOf("_",0);
 				if(ind <= 0)
 				{
 					return false;				
 				}
 		
-				endInd = tempstr.IndexOf("_", ind+1);
+				endInd = fileName.IndexOf("_", ind+1);
 				if(endInd <= 0)
 				{
 					return false;
 				}
 		
-				pid = tempstr.Substring(ind+1, endInd-(ind+1));
+				pid = fileName.Substring(ind+1, endInd-(ind+1));
 				if(prevPIDinFileName == null)
 				{
 					prevPIDinFileName = pid;

@@ -129,9 +129,9 @@ namespace LDGrapher
 
 		/// <summary>
 		/// Streams the file instead of loading it whole. It returns the outer XML of the STACK
-		/// element whose STACKID text equals stack.
+		/// element whose STACKID text equals stackId.
 		/// </summary>
-		private string readData(string stack)
+		private string readData(string stackId)
 		{
 			XmlTextReader xr = new XmlTextReader(m_fileName);
 			// No external entities or DTDs are fetched while reading the log.
@@ -161,9 +161,9 @@ namespace LDGrapher
 				{
 					if (xc.MoveToContent() == XmlNodeType.Element && xc.Name == "STACKID")
 					{
-						string strSpan = xc.ReadString();
+						string strStackId = xc.ReadString();
 						// Ordinal, case-sensitive comparison with the id taken from the graph.
-						if (strSpan.Equals(stack))
+						if (strStackId.Equals(stackId))
 						{
 							blnFound = true;
 							break;

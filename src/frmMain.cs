@@ -275,9 +275,9 @@ namespace LDGrapher
 					frmCallStack frm = (frmCallStack)m_childFrmsHT[stackid];
 					if (frm == null)
 					{
-						string title = "StackId [" + stackid + ("],  Variation ["); 
-						title += (m_ldg.GetVariation(stackid) + "%]");
-						title += (", Values [" + GetToolTipText(stackid) + "]");
+						string title = "StackId [" + stackid + "],  Variation ["; 
+						title += m_ldg.GetVariation(stackid) + "%]";
+						title += ", Values [" + GetToolTipText(stackid) + "]";
 						frm = new frmCallStack(stackid, title, this.GetFileName(stackid), ref m_childFrmsHT);
 						// Dispose of frmCallStack removes its table entry by this name.
 						frm.Name = stackid; //used to manage the reference
@@ -457,11 +457,11 @@ namespace LDGrapher
 			for(i=0; i<m_ptsAL.Count; i++)
 			{
 				//Get params for line plot
-				string stop = (string)m_ptsAL[i];
+				string stackid = (string)m_ptsAL[i];
 				
 				Color clr = m_clrs[i];
 				//Points
-				Point[] pts = (Point[])m_ptsHT[stop];
+				Point[] pts = (Point[])m_ptsHT[stackid];
 				SolidBrush brush = new SolidBrush(clr);
 
 				//Line formation for stack
@@ -480,7 +480,7 @@ namespace LDGrapher
 				pen.Dispose();
 
 				//Add to ColorHT [key=color -> value=stackid]
-				m_colorHT.Add(clr, stop);
+				m_colorHT.Add(clr, stackid);
 			}
 
 			//Do not use transforms in following eqn;
